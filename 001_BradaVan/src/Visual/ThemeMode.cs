@@ -1,0 +1,5 @@
+namespace BradaVan.Visual;
+
+public enum ThemeMode {
+    Light, Dark, Accent
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Path = System.IO.Path;
+
+namespace BradaVan.Windows.Audio
+{
+    /// <summary>
+    /// Tracks sounds by reference; the same Sound object can be in the list more than once.
+    /// </summary>
+    public class SoundPlayer : SoundHandler
+    {
+        public override IEnumerable<Sound> ActiveSounds => activeSounds;
+
+        private readonly List<Sound> activeSounds = new();
+
+        public override void Play(Sound sound, TimeSpan start, int fadeIn)
+        {
+            activeSounds.Add(sound);
+            new Thread(() => sound.DoPlay(this, null, start, fadeIn)) { Name = $"SoundPlayer-{Path.GetFileNameWithoutExtension(sound.Path.Path)}" }.Start();
+        }
+
+        /// <summary>
+        /// Removes one occurrence, so a Sound played twice stays listed until both threads finish.
+        /// </summary>
+        protected internal void OnFinished(Sound sound, bool stopped)
+        {
+            if (activeSounds.Contains(sound))
+                activeSounds.Remove(sound);
+        }
+    }
+}
