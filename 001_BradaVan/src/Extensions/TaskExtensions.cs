@@ -20,3 +20,7 @@ public static class TaskExtensions {
         return task.ContinueWith(t => func(t.Result));
     }
 }
+
+public static class CancellationTokenExtensions {
+    public static void EnsureNotCanceled(this CancellationToken token) => token.ThrowIfCancellationRequested();
+}

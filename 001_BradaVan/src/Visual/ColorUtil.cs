@@ -54,6 +54,12 @@ public static class ColorUtil
 	}
 
 	/// <summary>
+	/// Writes a color as ColorUtil.Parse reads it: "#rrggbb" when opaque, "#aarrggbb" otherwise
+	/// </summary>
+	public static string ToStringColor(this Color color) =>
+		color.A == 0xff ? $"#{color.R:x2}{color.G:x2}{color.B:x2}" : $"#{color.A:x2}{color.R:x2}{color.G:x2}{color.B:x2}";
+
+	/// <summary>
 	/// Converts a 24-bit integer (16 777 216 possible values) to a System.Drawing.Color
 	/// </summary>
 	public static Color FromRGB(uint rgb) =>

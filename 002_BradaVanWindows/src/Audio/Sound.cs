@@ -31,19 +31,19 @@ namespace BradaVan.Windows.Audio
         {
 
         }
-        public Sound(ResourcePath path, float volume) : this(path, new(volume))
+        public Sound(ResourcePath path, float volume) : this(path, new SoundCategory(volume))
         {
             
         }
-        public Sound(ResourcePath path, float volume, bool loop) : this(path, new(volume, loop))
+        public Sound(ResourcePath path, float volume, bool loop) : this(path, new SoundCategory(volume, loop))
         {
 
         }
-        public Sound(ResourcePath path, SoundCategory parent, float volume) : this(path, new(parent, volume))
+        public Sound(ResourcePath path, SoundCategory parent, float volume) : this(path, new SoundCategory(parent, volume))
         {
 
         }
-        public Sound(ResourcePath path, SoundCategory parent, float volume, bool loop) : this(path, new(parent, volume, loop))
+        public Sound(ResourcePath path, SoundCategory parent, float volume, bool loop) : this(path, new SoundCategory(parent, volume, loop))
         {
 
         }

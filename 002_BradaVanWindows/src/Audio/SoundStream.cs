@@ -37,7 +37,14 @@ namespace BradaVan.Windows.Audio
 
             string path = this.sound.Path.ToString().ToLower();
 
-            dataStream = ResourceManager.GetResourceStream(this.sound.Path);
+            try
+            {
+                dataStream = App.Current?.ResourceManager.GetResourceStream(this.sound.Path);
+            }
+            catch (ResourceNotFoundException)
+            {
+                dataStream = null;
+            }
             if (dataStream != null)
             {
                 if (path.EndsWith(".wav"))

@@ -5,7 +5,7 @@ namespace BradaVan.IO.Serialization;
 /// <summary>
 /// Serializer for a particular serialization format
 /// </summary>
-public abstract class FormatSerializer<T>{
+public abstract partial class FormatSerializer<T>{
 	/// <summary>
 	/// Read an instance of the object type<br/>
 	/// The output is wrapped in the <see cref="SElement"/> type

@@ -6,14 +6,9 @@ using System.Text;
 
 namespace BradaVan.IO.Serialization
 {
-    public abstract class FormatSerializer<I>
+    public abstract partial class FormatSerializer<T>
     {
-        public abstract I ReadFrom(Stream stream);
-        public abstract SElement Wrap(I input);
-        public abstract IWrapped<I> Convert(SElement element);
-        public abstract void WriteTo(I element, Stream stream);
-
-        public I ReadFrom(string text)
+        public T ReadFrom(string text)
         {
             // Text is encoded as UTF-8 before parsing, so the format reader must accept UTF-8
             // input.
@@ -22,36 +17,18 @@ namespace BradaVan.IO.Serialization
                 return ReadFrom(stream);
             }
         }
-        public SElement ReadElement(string text)
-        {
-            return Wrap(ReadFrom(text));
-        }
-        public SElement ReadElement(Stream stream)
-        {
-            return Wrap(ReadFrom(stream));
-        }
-
         public void WriteTo(SElement element, Stream stream)
         {
             // Elements already backed by this format unwrap directly; any other element is
             // converted first.
-            if (element is not IWrapped<I> wrapped)
+            if (element is not IWrapped<T> wrapped)
             {
                 wrapped = Convert(element);
             }
             WriteTo(wrapped.Unwrap(), stream);
         }
 
-        public string ToString(SElement element)
-        {
-            if (element is not IWrapped<I> wrapped)
-            {
-                wrapped = Convert(element);
-            }
-            return ToString(wrapped.Unwrap());
-        }
-
-        public string ToString(I element)
+        public string ToString(T element)
         {
             using (MemoryStream ms = new MemoryStream())
             {

@@ -1,5 +1,5 @@
 using BradaVan.IO.Serialization;
-using BradaVan.IO.Serialization.Xml;
+using BradaVan.IO.Serialization.XML;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -47,7 +47,7 @@ namespace BradaVan.Threading.Tasks
         /// </summary>
         public event Action<RemoteFolder, string>? FolderDownloaded;
 
-        private readonly Timer timer = new();
+        private readonly System.Timers.Timer timer = new();
         private readonly List<Download> downloadList = new();
         private readonly string downloadingText;
         private readonly string extractingText;

@@ -49,8 +49,8 @@ public class DDictionary : SObject, IWrapped<object> {
 		if(instance is IDictionary dict) {
 			this.instance = dict;
 			var types = Serializer.GetDictTypes(type);
-			keyType = types.KeyType;
-			valueType = types.ValueType;
+			keyType = types.keyType;
+			valueType = types.valueType;
 		} else {
 			throw new InvalidCastException("Cannot convert " + type.GetName() + " to IDictionary");
 		}
