@@ -53,7 +53,7 @@ public abstract class AppBase : Application {
 	/// </param>
 	protected override void OnExit(ExitEventArgs e) {
 		// Shared resources are released before the base exit handler raises the Exit event.
-		ResourceManager.Dispose();
+		instance.ResourceManager.Dispose();
 		base.OnExit(e);
 	}
 }

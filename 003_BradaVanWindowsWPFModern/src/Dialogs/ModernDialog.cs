@@ -102,6 +102,10 @@ namespace BradaVan.Windows.WPF.Modern.Dialogs
             }
         }
         /// <summary>
+        /// Closes the dialog's window, which ends ShowDialog.
+        /// </summary>
+        public void Close() => Window?.Close();
+        /// <summary>
         /// Called when the dialog window was loaded.
         /// </summary>
         protected virtual void OnDialogLoaded() { }

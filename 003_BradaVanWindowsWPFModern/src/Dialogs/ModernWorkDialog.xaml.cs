@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using BradaVan.Work;
+using BradaVan.Threading.Tasks;
 
 using BradaVan.Windows.WPF.Dialogs;
 using BradaVan.Windows.WPF.Modern.Dialogs.Base;
