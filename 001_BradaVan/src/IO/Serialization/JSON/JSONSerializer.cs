@@ -89,7 +89,7 @@ public class JSONSerializer : FormatSerializer<JsonNode> {
 		} else if(element is SObject obj) {
 			return new JSONObject(obj);
 		} else if(element is SValue value) {
-			return new JSONValue(value);
+			return new JSONValue(value, parent);
 		} else {
 			throw new JSONSerializationException("Unsupported SElement type: " + element.GetType().GetName());
 		}

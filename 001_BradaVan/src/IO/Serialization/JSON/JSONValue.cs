@@ -80,7 +80,8 @@ public class JSONValue : SValue, IWrapped<JsonNode> {
 	/// Copy the data from an <see cref="SValue"/>
 	/// </summary>
 	/// <param name="value">The element to copy</param>
-	public JSONValue(SValue value) : this(value.Value, value.Type, value is not Deserialized.DValue) { }
+	/// <param name="parent">The parent element: values of a dictionary keep their type data</param>
+	public JSONValue(SValue value, SElement? parent = null) : this(value.Value, value.Type, value is not Deserialized.DValue || (parent as SObject)?.IsDict == true) { }
 	internal JSONValue(JsonValue value) {
 		this.value = value;
 		this.obj = null;

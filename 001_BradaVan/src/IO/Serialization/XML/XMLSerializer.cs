@@ -122,10 +122,14 @@ namespace BradaVan.IO.Serialization.XML
             if (element is XContainer container)
             {
                 var metaAttribute = new XAttribute(XNamespace.Xmlns.GetName("m"), XMLMeta.NS.NamespaceName);
-                container.Add(metaAttribute);
+                // A tree parsed from written XML declares the prefix already.
+                bool declare = (container as XElement)?.Attribute(metaAttribute.Name) == null;
+                if (declare)
+                    container.Add(metaAttribute);
                 using var writer = XmlWriter.Create(stream, settings);
                 container.WriteTo(writer);
-                metaAttribute.Remove();
+                if (declare)
+                    metaAttribute.Remove();
             }
             else
             {

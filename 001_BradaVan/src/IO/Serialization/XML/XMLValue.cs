@@ -19,7 +19,7 @@ namespace BradaVan.IO.Serialization.XML
             => attribute != null
                 ? attribute.Value
                 : (element?.Attribute(XMLMeta.Value)?.Value ?? throw new XMLSerializationException("A value element should have a \"Value\" meta-attribute"));
-        public override string? Type { get => element?.Name.LocalName; set => throw new XMLSerializationException("Cannot change the type of a XMLValue"); }
+        public override string? Type { get => element != null && element.Name != XMLMeta.Value ? element.Name.LocalName : null; set => throw new XMLSerializationException("Cannot change the type of a XMLValue"); }
 
         /// <summary>
         /// The type is recorded as the runtime type's short Name. With typed set to true, element
