@@ -155,6 +155,9 @@ namespace BradaVan.IO.Serialization
             // This is a linear scan over the keys. With overlapping registrations, such as a base
             // class and a derived class, the result depends on which key the dictionary yields
             // first.
+            // A type registered itself comes first, so ProxyAESKey is not read as its base AESKey.
+            if (registry.TryGetValue(type, out var exact))
+                return exact;
             var basetype = registry.Keys.FirstOrDefault(t => t.IsAssignableFrom(type));
             if (basetype == null)
                 return null;
