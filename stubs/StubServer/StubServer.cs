@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 namespace BradaVan.Stubs;
 
 /// <summary>
-/// An HDS and RMS server on 127.0.0.1, under /hds/ and /rms/. Every request must carry the bearer token.
+/// An HDS and RMS server on 127.0.0.1, under /hds/ and /rms/, that checks a bearer token.
 /// </summary>
 public sealed class StubServer : IDisposable
 {
@@ -71,7 +71,9 @@ public sealed class StubServer : IDisposable
         HttpListenerRequest request = context.Request;
         try
         {
-            if (request.Headers["Authorization"] != "Bearer " + token)
+            bool reading = request.HttpMethod is "GET" or "HEAD";
+            // HDS asks for the token on every request, RMS only to change files: downloads are open.
+            if (request.Headers["Authorization"] != "Bearer " + token && !(reading && request.Url!.AbsolutePath.StartsWith("/rms/")))
                 Answer(context, 401, Message("Invalid token"));
             else if (request.Url!.AbsolutePath.StartsWith("/hds/"))
                 HandleHds(context, Segments(request.Url.AbsolutePath["/hds/".Length..]));
