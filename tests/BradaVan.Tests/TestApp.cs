@@ -30,9 +30,12 @@ internal class TestApp : App
     public override string CrashReportsDirectory => Path.Combine(temp, "crashes");
     protected override string InstallId => TestInstallId;
 
-    public static TestApp Create(params (string Path, string Text)[] files)
+    public static TestApp Create(params (string Path, string Text)[] files) =>
+        CreateWithData(files.Select(f => (f.Path, Encoding.UTF8.GetBytes(f.Text))).ToArray());
+
+    public static TestApp CreateWithData(params (string Path, byte[] Data)[] files)
     {
-        pendingResources = TestFiles.NewZip(files.Select(f => (f.Path, Encoding.UTF8.GetBytes(f.Text))).ToArray());
+        pendingResources = TestFiles.NewZip(files);
         return new TestApp();
     }
 

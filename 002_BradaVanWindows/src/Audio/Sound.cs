@@ -194,10 +194,12 @@ namespace BradaVan.Windows.Audio
             {
                 Log.Error($"An error occured while playing the sound \"{(string)Path}\": {ex}");
             }
-
-            // Reports whether playback ended because a stop was requested, as opposed to the
-            // stream ending or an error.
-            OnFinished(handler, name, setStopTime != -1);
+            finally
+            {
+                // Reports whether playback ended because a stop was requested, as opposed to the
+                // stream ending or an error. It runs too when the stream is not valid.
+                OnFinished(handler, name, setStopTime != -1);
+            }
         }
 
         protected virtual void OnReady()
