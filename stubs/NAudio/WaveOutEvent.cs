@@ -14,6 +14,7 @@ public class WaveOutEvent : IWavePlayer
 
     private IWaveProvider? provider;
     private Thread? thread;
+    private WaveFileWriter? recorder;
     private volatile bool stopRequested;
 
     public float Volume { get; set; } = 1;
@@ -58,6 +59,8 @@ public class WaveOutEvent : IWavePlayer
     public void Dispose()
     {
         Stop();
+        recorder?.Dispose();
+        recorder = null;
         GC.SuppressFinalize(this);
     }
 
@@ -65,7 +68,8 @@ public class WaveOutEvent : IWavePlayer
     {
         WaveFormat format = provider!.WaveFormat;
         byte[] buffer = new byte[Math.Max(format.BlockAlign, format.AverageBytesPerSecond / 20 / format.BlockAlign * format.BlockAlign)];
-        WaveFileWriter? recorder = OpenRecorder(format);
+        // One recording for the output's life: a Play after the end adds to it.
+        recorder ??= OpenRecorder(format);
         Stopwatch clock = Stopwatch.StartNew();
         long played = 0;
         try
@@ -92,7 +96,6 @@ public class WaveOutEvent : IWavePlayer
         }
         finally
         {
-            recorder?.Dispose();
             PlaybackState = PlaybackState.Stopped;
             PlaybackStopped?.Invoke(this, new StoppedEventArgs());
         }
