@@ -266,13 +266,14 @@ public abstract class App : IDisposable
 		AppDomain.CurrentDomain.UnhandledException += (_, a) =>
 			OnUnhandledException((Exception)a.ExceptionObject);
 
+		// Library resources are registered under "lib" whether or not there is an entry assembly,
+		// and first, so the app's own lang files are loaded after the library's.
+		ResourceManager.RegisterProvider("lib", new AssemblyResourceProvider(typeof(App).Assembly));
+
 		Assembly? entry = Assembly.GetEntryAssembly();
 		if(entry != null) {
 			ResourceManager.RegisterProvider("asm", new AssemblyResourceProvider(entry, RootNamespace));
 		}
-
-		// Library resources are registered under "lib" whether or not there is an entry assembly.
-		ResourceManager.RegisterProvider("lib", new AssemblyResourceProvider(typeof(App).Assembly));
 	}
 
 	/// <summary>

@@ -8,11 +8,11 @@ namespace BradaVan;
 /// </summary>
 public static class Platform
 {
-	public static string UserDocumentsDirectory => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+	public static string UserDocumentsDirectory => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify);
 
-	public static string CommonDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+	public static string CommonDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
-	public static string UserDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+	public static string UserDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
 	/// <summary>
 	/// Whether the process runs with admin rights (the effective user is root outside Windows).

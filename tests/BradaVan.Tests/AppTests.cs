@@ -18,6 +18,7 @@ public class AppTests
         Assert.False(app.IsPortable);
         Assert.Equal($"{app.AppName} {app.Version} beta", app.DisplayName);
         Assert.Equal(Path.Combine(Platform.UserDocumentsDirectory, "Pursuit", app.AppName), app.UserDirectory);
+        Assert.True(Path.IsPathFullyQualified(app.UserDirectory) && Path.IsPathFullyQualified(app.UserDataDirectory));
         Assert.Equal(Path.Combine(Platform.UserDataDirectory, "Pursuit", app.AppName, "Latest.log"), app.LogFilePath);
         Assert.True(Platform.IsAdmin);
         Assert.True(Directory.Exists(app.DataDirectory));
@@ -85,7 +86,7 @@ public class AppTests
     public void I18nLoadsLanguagesWithFallback()
     {
         using TestApp app = TestApp.Create(
-            ("lang/en-US.lang", "Greeting=Hello {0}\nOnlyEnglish=Only in English\nLabel.Name=Name\nNumberFormat.Byte=B\nNumberFormat.Minute=minute"),
+            ("lang/en-US.lang", "Greeting=Hello {0}\nOnlyEnglish=Only in English\nLabel.Name=Name"),
             ("lang/fr-FR.lang", "# French\nGreeting=Bonjour {0}\nLabel.Name=Nom"));
         I18nManager i18n = app.I18n = new I18nManager(app.ResourceManager);
         Assert.Equal(new[] { "en-US", "fr-FR" }, i18n.SupportedLanguages.Order());

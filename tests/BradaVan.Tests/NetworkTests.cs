@@ -113,14 +113,18 @@ public class NetworkTests : IClassFixture<ServerFixture>
 
         client.Delete(file);
         Assert.Throws<RMSException>(() => client.Delete(file));
+        Assert.Throws<RMSException>(() => client.GetFile(file));
+        await Assert.ThrowsAsync<RMSException>(() => client.GetFolderAsync(new Uri(fixture.Server.RmsAddress, "missing.ppf")));
         Assert.Throws<RMSException>(() => new RMSClient("wrong").UploadFile(file, new MemoryStream(new byte[1])));
     }
 
-    private class Monitor : IProgressMonitor
+    private class Monitor : ITaskMonitor
     {
         public List<double> Values { get; } = new();
+        public int Messages { get; private set; }
         public ProgressState ProgressState { get; set; }
         public double Progress { get => 0; set { lock (Values) Values.Add(value); } }
+        public void OnMessageSent(string message) => Messages++;
     }
 
     [Fact]
@@ -159,5 +163,8 @@ public class NetworkTests : IClassFixture<ServerFixture>
         AggregateException error = Assert.Throws<AggregateException>(() => manager.Run(wrongSize).Wait(20000));
         Assert.IsType<IOException>(error.InnerException);
         Assert.Equal("kept", File.ReadAllText(Path.Combine(local, "b.txt")));
+        int messages = monitor.Messages;
+        Thread.Sleep(1200);
+        Assert.Equal(messages, monitor.Messages);
     }
 }

@@ -89,6 +89,11 @@ public class ResourceAndFileTests
         Assert.Throws<IOException>(() => new Settings(path, deleteBroken: true));
         Assert.False(File.Exists(path));
         Assert.Throws<IOException>(() => new Settings(TestFiles.NewTree(("list.xml", "<List/>")) + "/list.xml"));
+
+        string stale = TestFiles.NewTree(("stale.xml", "<Sample Old=\"1\" />"), ("unknown.xml", "<NoSuchType />")) + "/";
+        Assert.IsType<MemberNotFoundException>(Assert.Throws<IOException>(() => new XMLFile<Sample>(stale + "stale.xml")).InnerException);
+        Assert.IsType<TypeResolutionException>(Assert.Throws<IOException>(() => new XMLFile<Sample>(stale + "unknown.xml")).InnerException);
+        Assert.Null(new XMLFile<Sample>(stale + "stale.xml", recreateOnError: true).Content);
     }
 
     private class Monitor : IProgressMonitor
@@ -108,12 +113,15 @@ public class ResourceAndFileTests
         string moveFrom = TestFiles.NewTree(("c.txt", "c"), ("deep/d.txt", "d"));
         string moveTo = TestFiles.NewDirectory();
         string doomed = TestFiles.NewTree(("e.txt", "e"), ("more/f.txt", "f"));
+        string single = TestFiles.NewTree(("g.txt", "g"), ("h.txt", "h"));
 
         TaskSequence sequence = new();
         sequence.AddTask(new CopyTask(source, copy));
         sequence.AddTask(new CopyTask(source, replaced, overrideExisting: true));
         sequence.AddTask(new MoveTask(moveFrom, moveTo));
         sequence.AddTask(new DeleteTask(doomed));
+        sequence.AddTask(new CopyTask(Path.Combine(single, "g.txt"), Path.Combine(single, "copied", "g.txt")));
+        sequence.AddTask(new MoveTask(Path.Combine(single, "h.txt"), Path.Combine(single, "moved.txt")));
         using ProgressManager manager = new();
         Monitor monitor = new();
         manager.AddMonitor(monitor);
@@ -126,13 +134,23 @@ public class ResourceAndFileTests
         Assert.Equal("new a", File.ReadAllText(Path.Combine(replaced, "a.txt")));
         Assert.Equal("d", File.ReadAllText(Path.Combine(moveTo, "deep", "d.txt")));
         Assert.False(Directory.Exists(moveFrom));
-        Assert.Empty(Directory.GetFiles(doomed, "*", SearchOption.AllDirectories));
+        Assert.False(Directory.Exists(doomed));
+        Assert.Equal("g", File.ReadAllText(Path.Combine(single, "copied", "g.txt")));
+        Assert.Equal("h", File.ReadAllText(Path.Combine(single, "moved.txt")));
+        Assert.False(File.Exists(Path.Combine(single, "h.txt")));
         Assert.Contains(1.0, monitor.Values);
         Assert.True(monitor.Values.Zip(monitor.Values.Skip(1)).TakeWhile(p => p.Second != 0).All(p => p.Second >= p.First));
     }
 
+    private class Canceller : IProgressMonitor
+    {
+        public ProgressManager? Manager { get; set; }
+        public ProgressState ProgressState { get; set; }
+        public double Progress { get => 0; set { if (value > 0) Manager?.Dispose(); } }
+    }
+
     [Fact]
-    public void DisposingTheManagerStopsASequenceBeforeItsNextTask()
+    public void DisposingTheManagerStopsARunningCopyAndASequenceBeforeItsNextTask()
     {
         string source = TestFiles.NewTree(("a.txt", "a"));
         string dest = Path.Combine(TestFiles.NewDirectory(), "copy");
@@ -149,5 +167,13 @@ public class ResourceAndFileTests
         Assert.False(Directory.Exists(dest));
         Action runAgain = () => manager.Run(new ActionTask(_ => { }));
         Assert.Throws<ObjectDisposedException>(runAgain);
+
+        string big = TestFiles.NewTree(("big.txt", new string('a', 300_000)));
+        Canceller canceller = new() { Manager = new ProgressManager() };
+        canceller.Manager.AddMonitor(canceller);
+        Task copy = canceller.Manager.Run(new CopyTask(big, dest));
+        Assert.ThrowsAny<Exception>(() => copy.Wait(5000));
+        Assert.True(copy.IsCanceled);
+        Assert.False(File.Exists(Path.Combine(dest, "big.txt")));
     }
 }

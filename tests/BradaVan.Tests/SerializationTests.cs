@@ -55,7 +55,9 @@ public class SerializationTests
     {
         Sample sample = SElement.ParseXML(SampleXml).ToObject<Sample>()!;
         AssertSample(sample);
-        AssertSample(SElement.ParseXML(SElement.FromObject(sample).ToXMLString()).ToObject<Sample>()!);
+        string xml = SElement.FromObject(sample).ToXMLString();
+        Assert.Equal('<', xml[0]);
+        AssertSample(SElement.ParseXML(xml).ToObject<Sample>()!);
         AssertSample(SElement.ParseJSON(SElement.FromObject(sample).ToJSONString()).ToObject<Sample>()!);
     }
 

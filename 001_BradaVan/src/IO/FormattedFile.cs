@@ -48,7 +48,7 @@ public abstract class FormattedFile {
     private void LoadChecked(Stream stream) {
         try {
             Load(stream);
-        } catch (Exception e) when (e is SerializationException or InvalidDataException) {
+        } catch (Exception e) when (e is SerializationException or InvalidDataException or Serialization.MemberNotFoundException or Serialization.TypeResolutionException) {
             throw new IOException("Unable to load file", e);
         }
     }

@@ -33,7 +33,7 @@ namespace BradaVan.Net.RMS
         }
 
         /// <summary>
-        /// Sends only a HEAD request; the status code is not checked, and a response without
+        /// Sends only a HEAD request; a status other than 200 or a response without
         /// Content-Length throws RMSException.
         /// </summary>
         public RemoteFile GetFile(Uri url)
@@ -42,6 +42,7 @@ namespace BradaVan.Net.RMS
             {
                 using (var response = client.Send(request))
                 {
+                    EnsureResponseOk(response);
                     // The name is the last segment of the URL path.
                     return new RemoteFile(url, Path.GetFileName(url.LocalPath), response.Content.Headers.ContentLength ?? throw new RMSException("Unknown file size"));
                 }
@@ -54,6 +55,7 @@ namespace BradaVan.Net.RMS
             {
                 using (var response = await client.SendAsync(request))
                 {
+                    EnsureResponseOk(response);
                     return new RemoteFile(url, Path.GetFileName(url.LocalPath), response.Content.Headers.ContentLength ?? throw new RMSException("Unknown file size"));
                 }
             }
@@ -65,6 +67,7 @@ namespace BradaVan.Net.RMS
             {
                 using (var response = client.Send(request))
                 {
+                    EnsureResponseOk(response);
                     // Size comes from Content-Length just as for files.
                     return new RemoteFolder(url, Path.GetFileName(url.LocalPath), response.Content.Headers.ContentLength ?? throw new RMSException("Unknown folder size"));
                 }
@@ -77,6 +80,7 @@ namespace BradaVan.Net.RMS
             {
                 using (var response = await client.SendAsync(request))
                 {
+                    EnsureResponseOk(response);
                     return new RemoteFolder(url, Path.GetFileName(url.LocalPath), response.Content.Headers.ContentLength ?? throw new RMSException("Unknown folder size"));
                 }
             }

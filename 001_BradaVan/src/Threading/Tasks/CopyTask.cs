@@ -79,10 +79,8 @@ namespace BradaVan.Threading.Tasks
 
         private void CopyFile(string file)
         {
-            // For a single file the source is the file itself, so the relative path is "." and the
-            // copy lands at dest itself.
-            string relative = Path.GetRelativePath(source, file);
-            string path = Path.Combine(dest, relative);
+            // For a single file the source is the file itself, and the copy lands at dest itself.
+            string path = isFolder ? Path.Combine(dest, Path.GetRelativePath(source, file)) : dest;
 
             if (File.Exists(path))
             {
@@ -106,7 +104,11 @@ namespace BradaVan.Threading.Tasks
                 // Two-stream copy
                 using FileStream sourceStream = new(file, FileMode.Open);
                 using FileStream destStream = new(path, FileMode.Create);
-                void SourceCallback(int c) => Progress(c);
+                void SourceCallback(int c)
+                {
+                    EnsureNotCanceled();
+                    Progress(c);
+                }
                 IOUtil.CopyStream(sourceStream, destStream, SourceCallback);
             }
             catch (OperationCanceledException)

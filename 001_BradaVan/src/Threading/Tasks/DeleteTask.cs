@@ -60,7 +60,7 @@ namespace BradaVan.Threading.Tasks
         }
 
         /// <summary>
-        /// Only files are deleted; nested folders are walked but never removed themselves.
+        /// Deletes the files, then the folder itself once its nested folders are removed.
         /// </summary>
         private void DeleteDir(string dir)
         {
@@ -78,6 +78,7 @@ namespace BradaVan.Threading.Tasks
                     DeleteDir(entry);
                 }
             }
+            Directory.Delete(dir);
         }
     }
 }

@@ -174,7 +174,11 @@ namespace BradaVan.Threading.Tasks
                     {
                         // Bytes are only added to the field here; UpdateBar moves them to the
                         // manager every interval, so the bar updates in steps.
-                        void Callback(int c) => progress += c;
+                        void Callback(int c)
+                        {
+                            EnsureNotCanceled();
+                            progress += c;
+                        }
                         IOUtil.CopyStream(remoteStream, localStream, Callback);
                     }
 
@@ -220,8 +224,10 @@ namespace BradaVan.Threading.Tasks
                 Log.Error(e.ToString());
                 throw new IOException("Unable to download file " + file, e);
             }
-
-            timer.Stop();
+            finally
+            {
+                timer.Stop();
+            }
 
             if (extractList.Count > 0)
             {

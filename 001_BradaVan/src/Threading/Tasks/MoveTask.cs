@@ -78,8 +78,7 @@ namespace BradaVan.Threading.Tasks
 
         private void MoveFile(string file)
         {
-            string relative = Path.GetRelativePath(source, file);
-            string path = Path.Combine(dest, relative);
+            string path = isFolder ? Path.Combine(dest, Path.GetRelativePath(source, file)) : dest;
             long fileSize = new FileInfo(file).Length;
 
             if (File.Exists(path))
@@ -114,7 +113,11 @@ namespace BradaVan.Threading.Tasks
                 using (FileStream sourceStream = new(file, FileMode.Open))
                 using (FileStream destStream = new(path, FileMode.Create))
                 {
-                    void SourceCallback(int c) => Progress(c);
+                    void SourceCallback(int c)
+                    {
+                        EnsureNotCanceled();
+                        Progress(c);
+                    }
                     IOUtil.CopyStream(sourceStream, destStream, SourceCallback);
                 }
 
