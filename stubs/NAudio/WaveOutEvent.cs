@@ -72,6 +72,7 @@ public class WaveOutEvent : IWavePlayer
         recorder ??= OpenRecorder(format);
         Stopwatch clock = Stopwatch.StartNew();
         long played = 0;
+        Exception? error = null;
         try
         {
             while (!stopRequested)
@@ -94,10 +95,15 @@ public class WaveOutEvent : IWavePlayer
                     Thread.Sleep((int)ahead);
             }
         }
+        catch (Exception e)
+        {
+            // As a device would: a failure ends playback and is handed to PlaybackStopped.
+            error = e;
+        }
         finally
         {
             PlaybackState = PlaybackState.Stopped;
-            PlaybackStopped?.Invoke(this, new StoppedEventArgs());
+            PlaybackStopped?.Invoke(this, new StoppedEventArgs(error));
         }
     }
 

@@ -53,13 +53,15 @@ public class SoundTests
         Assert.False(manager.IsPlayingAny());
     }
 
-    [Fact]
-    public void LoopingCategoryPlaysUntilStopped()
+    [Theory]
+    [InlineData("sounds/tone.wav")]
+    [InlineData("sounds/tone.mp3")]
+    public void LoopingCategoryPlaysUntilStopped(string path)
     {
         using TestApp app = CreateApp(0.3);
         SoundManager manager = new();
-        manager.Play("loop", Tone, new SoundCategory(new SoundCategory(0.5f, true), 1));
-        Thread.Sleep(1000);
+        manager.Play("loop", new ResourcePath("test", path), new SoundCategory(new SoundCategory(0.5f, true), 1));
+        Thread.Sleep(1500);
         Assert.True(manager.IsPlaying("loop"));
         manager.Stop("loop");
         Assert.True(WaitUntil(() => !manager.IsPlaying("loop"), 2000));
@@ -97,6 +99,17 @@ public class SoundTests
     }
 
     [Fact]
+    public void StopDuringAFadeInEndsTheSound()
+    {
+        using TestApp app = CreateApp(3);
+        SoundManager manager = new();
+        manager.Play("fade", new Sound(Tone), 2000);
+        Thread.Sleep(500);
+        manager.Stop("fade");
+        Assert.True(WaitUntil(() => !manager.IsPlaying("fade"), 800));
+    }
+
+    [Fact]
     public void PauseHoldsThePositionAndResumeGoesOn()
     {
         using TestApp app = CreateApp(1);
@@ -117,15 +130,24 @@ public class SoundTests
     }
 
     [Fact]
-    public void SoundPlayerTracksTheSameSoundTwice()
+    public void SoundPlayerPlaysTheSameSoundTwiceInFull()
     {
         using TestApp app = CreateApp();
         SoundPlayer player = new();
         Sound sound = new(Tone, 0.5f);
         player.Play(sound);
+        Thread.Sleep(300);
         player.Play(sound);
         Assert.Equal(2, player.ActiveSounds.Count());
+        Assert.True(WaitUntil(() => player.ActiveSounds.Count() == 1));
+        Thread.Sleep(100);
+        Assert.True(player.IsPlaying(sound));
         Assert.True(WaitUntil(() => !player.IsPlayingAny()));
+
+        Stopwatch clock = Stopwatch.StartNew();
+        player.Play(sound);
+        Assert.True(WaitUntil(() => !player.IsPlayingAny()));
+        Assert.InRange(clock.ElapsedMilliseconds, 450, 3000);
     }
 
     [Fact]

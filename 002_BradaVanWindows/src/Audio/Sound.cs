@@ -23,7 +23,6 @@ namespace BradaVan.Windows.Audio
         public TimeSpan TotalTime { get; private set; }
         public bool Pause { get; set; }
 
-        private bool stopped;
         private TimeSpan currentTime;
         private TimeSpan? setCurrentTime;
 
@@ -54,11 +53,6 @@ namespace BradaVan.Windows.Audio
         /// </summary>
         private int setStopTime = -1;
         private int stopTime = -1;
-        /// <summary>
-        /// Tick count of the previous fade step, or -1 so the first step of a fade subtracts
-        /// nothing.
-        /// </summary>
-        private int lastTick = -1;
 
         public Sound(ResourcePath path, SoundCategory category)
         {
@@ -107,6 +101,11 @@ namespace BradaVan.Windows.Audio
         internal void DoPlay(SoundHandler handler, string name, TimeSpan start, int fadeIn)
         {
             int fIn = fadeIn;
+            // Each play keeps its own end flag and fade timing, so a play never inherits another's.
+            bool stopped = false;
+            // Tick count of the previous fade step, or -1 so the first step of a fade subtracts
+            // nothing.
+            int lastTick = -1;
 
             try
             {
@@ -144,7 +143,8 @@ namespace BradaVan.Windows.Audio
                     {
                         currentTime = reader.CurrentTime;
 
-                        if (fadeIn > 0)
+                        // A stop request takes over from a fade-in at once.
+                        if (fadeIn > 0 && stopTime == -1)
                         {
                             // Fade-in: with fIn 1000 and ticks about 100 ms apart, volume rises by
                             // about a tenth of Category.Volume per tick, and Math.Min keeps fadeIn
@@ -169,7 +169,9 @@ namespace BradaVan.Windows.Audio
                             if (lastTick != -1)
                                 stopTime -= Math.Min(stopTime, Environment.TickCount - lastTick);
 
-                            sampleProvider.Volume = Category.Volume * ((float)stopTime / setStopTime);
+                            // A fade-out that cuts a fade-in short starts from the volume it reached.
+                            float fadedIn = fIn > 0 ? 1 - (float)fadeIn / fIn : 1;
+                            sampleProvider.Volume = Category.Volume * fadedIn * ((float)stopTime / setStopTime);
                             lastTick = Environment.TickCount;
                         }
                         else
@@ -197,8 +199,11 @@ namespace BradaVan.Windows.Audio
             finally
             {
                 // Reports whether playback ended because a stop was requested, as opposed to the
-                // stream ending or an error. It runs too when the stream is not valid.
-                OnFinished(handler, name, setStopTime != -1);
+                // stream ending or an error. It runs too when the stream is not valid. The request
+                // is then cleared, so a later play of this sound runs in full.
+                bool stopRequested = setStopTime != -1;
+                stopTime = setStopTime = -1;
+                OnFinished(handler, name, stopRequested);
             }
         }
 
