@@ -22,6 +22,11 @@ public abstract class PackIconControl<TKind> : ContentControl where TKind : stru
         new PropertyMetadata(default(TKind), (d, e) => ((ContentControl)d).Content = e.NewValue.ToString()));
 
     public TKind Kind { get => (TKind)GetValue(KindProperty); set => SetValue(KindProperty, value); }
+
+    /// <summary>
+    /// Shows the default kind from the start, since no change callback runs for it.
+    /// </summary>
+    protected PackIconControl() => Content = default(TKind).ToString();
 }
 
 public class PackIconMaterial : PackIconControl<PackIconMaterialKind> { }

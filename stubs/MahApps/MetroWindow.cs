@@ -24,6 +24,11 @@ public class MetroWindow : Window
 
     private double? opacityBeforeOverlay;
 
+    /// <summary>
+    /// Takes its background from the theme's "WindowBackgroundBrush" resource, unless one is set.
+    /// </summary>
+    public MetroWindow() => SetResourceReference(BackgroundProperty, "WindowBackgroundBrush");
+
     public bool ShowTitleBar { get => (bool)GetValue(ShowTitleBarProperty); set => SetValue(ShowTitleBarProperty, value); }
     public bool ShowCloseButton { get => (bool)GetValue(ShowCloseButtonProperty); set => SetValue(ShowCloseButtonProperty, value); }
     public bool WindowTransitionsEnabled { get => (bool)GetValue(WindowTransitionsEnabledProperty); set => SetValue(WindowTransitionsEnabledProperty, value); }

@@ -102,9 +102,10 @@ namespace BradaVan.Windows.WPF.Modern.Dialogs
             }
         }
         /// <summary>
-        /// Closes the dialog's window, which ends ShowDialog.
+        /// Closes the dialog's window, which ends ShowDialog. It may be called from any thread: the
+        /// window is closed on the dialog's UI thread.
         /// </summary>
-        public void Close() => Window?.Close();
+        public void Close() => Invoke(() => Window?.Close());
         /// <summary>
         /// Called when the dialog window was loaded.
         /// </summary>
