@@ -82,6 +82,11 @@ public sealed class StubServer : IDisposable
             else
                 Answer(context, 404, Message("Unknown service"));
         }
+        catch (HttpListenerException)
+        {
+            // The client went away during the answer, as a cancelled download does.
+            context.Response.Abort();
+        }
         catch (Exception e)
         {
             Answer(context, 400, Message(e.Message));

@@ -122,9 +122,10 @@ public class NetworkTests : IClassFixture<ServerFixture>
     {
         public List<double> Values { get; } = new();
         public int Messages { get; private set; }
+        public Action<int>? OnMessage { get; init; }
         public ProgressState ProgressState { get; set; }
         public double Progress { get => 0; set { lock (Values) Values.Add(value); } }
-        public void OnMessageSent(string message) => Messages++;
+        public void OnMessageSent(string message) => OnMessage?.Invoke(++Messages);
     }
 
     [Fact]
@@ -166,5 +167,19 @@ public class NetworkTests : IClassFixture<ServerFixture>
         int messages = monitor.Messages;
         Thread.Sleep(1200);
         Assert.Equal(messages, monitor.Messages);
+    }
+
+    [Fact]
+    public void CancellingADownloadKeepsNoFile()
+    {
+        TestFiles.Write(Path.Combine(fixture.Root, "files", "c.bin"), new string('c', 300_000));
+        string local = Path.Combine(TestFiles.NewDirectory(), "c.bin");
+        DownloadTask task = new();
+        task.AddFile(new Uri(fixture.Server.RmsAddress, "files/c.bin"), local, 300_000);
+        ProgressManager manager = new();
+        // The second message comes just before the file is fetched.
+        manager.AddMonitor(new Monitor { OnMessage = count => { if (count == 2) manager.Dispose(); } });
+        Assert.True(manager.Run(task).Wait(20000));
+        Assert.False(File.Exists(local) || File.Exists(local + ".part"));
     }
 }

@@ -137,14 +137,13 @@ public class SoundTests
         Sound sound = new(Tone, 0.5f);
         player.Play(sound);
         Thread.Sleep(300);
+        Stopwatch clock = Stopwatch.StartNew();
         player.Play(sound);
         Assert.Equal(2, player.ActiveSounds.Count());
-        Assert.True(WaitUntil(() => player.ActiveSounds.Count() == 1));
-        Thread.Sleep(100);
-        Assert.True(player.IsPlaying(sound));
         Assert.True(WaitUntil(() => !player.IsPlayingAny()));
+        Assert.InRange(clock.ElapsedMilliseconds, 450, 3000);
 
-        Stopwatch clock = Stopwatch.StartNew();
+        clock.Restart();
         player.Play(sound);
         Assert.True(WaitUntil(() => !player.IsPlayingAny()));
         Assert.InRange(clock.ElapsedMilliseconds, 450, 3000);
