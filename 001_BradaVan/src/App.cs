@@ -377,7 +377,7 @@ public abstract class App : IDisposable
 		}
 
 		// For example, an action named Install with silent set gives "--install --silent".
-		string actionString = "--" + action.ToString().ToLower();
+		string actionString = "--" + action.ToString().ToLowerInvariant();
 		if(silent)
 			actionString += " --silent";
 

@@ -19,14 +19,17 @@ public class ObservableValue<T> : IObservableValue<T>
 		}
 		set
 		{
-			if (!object.Equals(this.value, value))
+			// Observers are notified only when the value changes per object.Equals, under
+			// observerLock so that no subscription changes the list meanwhile.
+			lock (observerLock)
 			{
-				this.value = value;
-				// Observers are notified only when the value changes per object.Equals, and this
-				// setter does not take observerLock.
-				foreach (ObserverReference<T> observer in observers)
+				if (!object.Equals(this.value, value))
 				{
-					observer.Observer.OnNext(value);
+					this.value = value;
+					foreach (ObserverReference<T> observer in observers)
+					{
+						observer.Observer.OnNext(value);
+					}
 				}
 			}
 		}
@@ -74,17 +77,23 @@ public class ObservableValue<T> : IObservableValue<T>
 
 	protected void NotifyError(Exception exception)
 	{
-		foreach (ObserverReference<T> observer in observers)
+		lock (observerLock)
 		{
-			observer.Observer.OnError(exception);
+			foreach (ObserverReference<T> observer in observers)
+			{
+				observer.Observer.OnError(exception);
+			}
 		}
 	}
 
 	protected void NotifyCompleted()
 	{
-		foreach (ObserverReference<T> observer in observers)
+		lock (observerLock)
 		{
-			observer.Observer.OnCompleted();
+			foreach (ObserverReference<T> observer in observers)
+			{
+				observer.Observer.OnCompleted();
+			}
 		}
 	}
 

@@ -1,8 +1,10 @@
 using System.Drawing;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using BradaVan.Collections;
 using BradaVan.Extensions;
+using BradaVan.Linux;
 using BradaVan.Stubs;
 using BradaVan.Threading;
 using BradaVan.Threading.Tasks;
@@ -25,6 +27,8 @@ public class CoreTests
         Assert.Equal("x", map.Get("n", "x"));
         Assert.True(map.Has("none"));
         Assert.False(map.TryGet<object>("none", out _));
+        Assert.Null(map.Get("none"));
+        Assert.True(map.TryGet("none", out object? none) && none == null);
         map.Remove("n");
         Assert.False(map.Has<int>("n"));
     }
@@ -37,6 +41,12 @@ public class CoreTests
         Assert.Throws<InvalidOperationException>(() => select.Current);
         Assert.True(select.MoveNext());
         Assert.Equal("#1", select.Current);
+        using var nulls = new SelectEnumerator<int, string?>(list, _ => null);
+        Assert.True(nulls.MoveNext());
+        Assert.Null(nulls.Current);
+        using var untyped = new SelectEnumerator<string?>(list, _ => null);
+        Assert.True(untyped.MoveNext());
+        Assert.Null(untyped.Current);
 
         using var union = new UnionEnumerator<int>(list.GetEnumerator(), new List<int> { 3 }.GetEnumerator());
         List<int> all = new();
@@ -66,6 +76,21 @@ public class CoreTests
         Assert.Equal((byte)0b1000_0001, BinaryHelper.SetBit((byte)1, 7));
         Assert.Equal(0, BinaryHelper.ClearBit(1 << 31, 31));
         Assert.True(BinaryHelper.IsBitSet(-1L, 63));
+    }
+
+    [Fact]
+    [System.Runtime.Versioning.SupportedOSPlatform("linux")]
+    public void SysCallReadsAndChangesAFilesMode()
+    {
+        string file = Path.Combine(TestFiles.NewDirectory(), "mode.txt");
+        File.WriteAllText(file, "12345");
+        Assert.Equal(0, SysCall.Stat(file, out SysCall.StatResult stat));
+        Assert.Equal(5, stat.StSize);
+        Assert.Equal(new DateTimeOffset(File.GetLastWriteTimeUtc(file)).ToUnixTimeSeconds(), stat.StMtime);
+        if (RuntimeInformation.ProcessArchitecture == Architecture.X64)
+            Assert.Equal((0x8000u | (uint)File.GetUnixFileMode(file), 1ul), (stat.StMode, stat.StNlink));
+        Assert.Equal(0, SysCall.ChMod(file, SysCall.S_IRUSR | SysCall.S_IWUSR));
+        Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode(file));
     }
 
     [Fact]
@@ -110,6 +135,12 @@ public class CoreTests
         Assert.Equal(new[] { 0, 1 }, recorder.Values);
         Assert.False(counter.HasObservers);
         Assert.Equal(2, counter.HookCalls);
+
+        counter.Subscribe(recorder);
+        Task setter = Task.Run(() => { for (int i = 0; i < 200000; i++) counter.Set(i); });
+        while (!setter.IsCompleted)
+            counter.Subscribe(new Recorder()).Dispose();
+        setter.Wait();
     }
 
     [Fact]

@@ -91,6 +91,11 @@ public class NetworkTests : IClassFixture<ServerFixture>
         Assert.Throws<HDSException>(() => store.Remove("name"));
         store.Delete();
         Assert.Null(store.GetRoot());
+        await store.CreateAsync(DataStore.UserScope, SElement.ParseJSON("""{"n": 1}"""));
+        Assert.Equal(1, store.GetRoot()!.Get<int>("n"));
+        await store.DeleteAsync();
+        Assert.Null(store.GetRoot());
+        await Assert.ThrowsAsync<HDSException>(() => new HDSClient("wrong").GetStore("data").CreateGlobalAsync());
         Assert.Throws<HDSException>(() => store.Set("name", "again"));
         Assert.Equal("Invalid token", Assert.Throws<HDSException>(() => new HDSClient("wrong").GetStore("data").GetRoot()).Message);
     }
@@ -156,6 +161,15 @@ public class NetworkTests : IClassFixture<ServerFixture>
         Assert.Equal("y", File.ReadAllText(Path.Combine(local, "pack", "sub", "y.txt")));
         Assert.False(File.Exists(Path.Combine(local, "pack.ppf")));
         Assert.Equal(new[] { "a.bin>a.bin", "b.txt>b.txt", "pack.ppf>pack" }, events);
+        Assert.Contains(1.0, monitor.Values);
+
+        // A download that ends before the first tick still reports its bytes inside a sequence.
+        TaskSequence sequence = new();
+        DownloadTask quick = new();
+        quick.AddFile(new Uri(rms, "files/b.txt"), Path.Combine(local, "quick.txt"), 1);
+        sequence.AddTask(quick);
+        monitor.Values.Clear();
+        manager.Run(sequence).Wait(20000);
         Assert.Contains(1.0, monitor.Values);
 
         File.WriteAllText(Path.Combine(local, "b.txt"), "kept");

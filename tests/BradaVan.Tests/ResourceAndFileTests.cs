@@ -167,6 +167,7 @@ public class ResourceAndFileTests
         Assert.False(Directory.Exists(dest));
         Action runAgain = () => manager.Run(new ActionTask(_ => { }));
         Assert.Throws<ObjectDisposedException>(runAgain);
+        Assert.Throws<ObjectDisposedException>(() => manager.StartThread(() => { }));
 
         string big = TestFiles.NewTree(("big.txt", new string('a', 300_000)));
         Canceller canceller = new() { Manager = new ProgressManager() };

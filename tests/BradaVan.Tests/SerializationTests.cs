@@ -85,6 +85,30 @@ public class SerializationTests
     }
 
     [Fact]
+    public void WrappedTreesEditInPlace()
+    {
+        SElement list = SElement.ParseXML("""<List xmlns:m="meta"><String m:Value="a" /><String m:Value="b" /></List>""");
+        SElement other = SElement.ParseXML("""<List xmlns:m="meta"><String m:Value="c" /></List>""");
+        Assert.False(list.Remove(other[0]));
+        Assert.Equal(1, other.Count);
+        Assert.Equal(new List<string> { "a", "b" }, list.ToObject<List<string>>());
+
+        SElement obj = SElement.ParseXML("""<Dictionary xmlns:m="meta" a="1"><String m:Name="b" m:Value="2" /></Dictionary>""");
+        Assert.Equal(new[] { "1", "2" }, obj.Values.Select(v => v.Value));
+        Assert.True(obj.Remove("a"));
+        Assert.False(obj.ContainsKey("a"));
+        SElement named = SElement.ParseJSON("""{"__Type": "List", "x": "1"}""");
+        Assert.Equal(new[] { "x" }, named.AsObject().Select(p => p.Key));
+        Assert.Equal("1", SElement.ParseXML(named.ToXMLString())["x"].Value);
+
+        SElement array = SElement.ParseJSON("[1]");
+        array.Type = "Items";
+        array.Type = SArray.DefaultType;
+        array.Type = "Other";
+        Assert.Equal("Other", SElement.ParseJSON(array.ToJSONString()).Type);
+    }
+
+    [Fact]
     public void ErrorsAreReported()
     {
         Assert.Throws<TypeResolutionException>(() => SElement.ParseXML("""<Unknown xmlns:m="meta"/>""").ToObject<Sample>());

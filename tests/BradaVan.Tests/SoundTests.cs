@@ -11,20 +11,26 @@ public class SoundTests
 {
     private static readonly ResourcePath Tone = new("test", "sounds/tone.wav");
 
-    /// <summary>
-    /// An app whose resources hold a generated WAV tone of the given length, the shipped OGG and MP3
-    /// tones, and a file of an unknown format.
-    /// </summary>
-    private static TestApp CreateApp(double seconds = 0.5)
+    private static byte[] Wav(double seconds, float amplitude)
     {
         MemoryStream wav = new();
         using (WaveFileWriter writer = new(wav, new WaveFormat(22050, 16, 1)))
         {
             for (int i = 0; i < 22050 * seconds; i++)
-                writer.WriteSample(0.5f * MathF.Sin(i * 2 * MathF.PI * 440 / 22050));
+                writer.WriteSample(amplitude * MathF.Sin(i * 2 * MathF.PI * 440 / 22050));
         }
+        return wav.ToArray();
+    }
+
+    /// <summary>
+    /// An app whose resources hold a generated WAV tone of the given length, as much silence, the
+    /// shipped OGG and MP3 tones, and a file of an unknown format.
+    /// </summary>
+    private static TestApp CreateApp(double seconds = 0.5)
+    {
         string shipped = Path.Combine(AppContext.BaseDirectory, "sounds");
-        return TestApp.CreateWithData(("sounds/tone.wav", wav.ToArray()), ("sounds/tone.ogg", File.ReadAllBytes(Path.Combine(shipped, "tone.ogg"))),
+        return TestApp.CreateWithData(("sounds/tone.wav", Wav(seconds, 0.5f)), ("sounds/silence.wav", Wav(seconds, 0)),
+            ("sounds/tone.ogg", File.ReadAllBytes(Path.Combine(shipped, "tone.ogg"))),
             ("sounds/tone.mp3", File.ReadAllBytes(Path.Combine(shipped, "tone.mp3"))), ("sounds/tone.xyz", new byte[] { 1, 2, 3 }));
     }
 
@@ -56,12 +62,19 @@ public class SoundTests
     [Theory]
     [InlineData("sounds/tone.wav")]
     [InlineData("sounds/tone.mp3")]
+    [InlineData("sounds/silence.wav")]
     public void LoopingCategoryPlaysUntilStopped(string path)
     {
         using TestApp app = CreateApp(0.3);
         SoundManager manager = new();
-        manager.Play("loop", new ResourcePath("test", path), new SoundCategory(new SoundCategory(0.5f, true), 1));
+        SoundCategory looping = new(new SoundCategory(0.5f, true), 1);
+        manager.Play("loop", new ResourcePath("test", path), looping);
         Thread.Sleep(1500);
+        Assert.True(manager.IsPlaying("loop"));
+        manager.Stop("loop");
+        // The stopped sound gives its name up at once, and its end leaves the new sound playing.
+        manager.Play("loop", new ResourcePath("test", path), looping);
+        Thread.Sleep(500);
         Assert.True(manager.IsPlaying("loop"));
         manager.Stop("loop");
         Assert.True(WaitUntil(() => !manager.IsPlaying("loop"), 2000));

@@ -30,7 +30,8 @@ public class DataMap : IDataMap {
     }
 
     public object? Get(string name) {
-        return Get<object?>(name);
+        // The untyped read returns a stored null as it is.
+        return values[name];
     }
 
     public T Get<T>(string name) {
@@ -49,7 +50,7 @@ public class DataMap : IDataMap {
     }
 
     public bool TryGet(string name, out object? value) {
-        return TryGet<object?>(name, out value);
+        return values.TryGetValue(name, out value);
     }
 
     public bool TryGet<T>(string name, [MaybeNullWhen(false)] out T value) {

@@ -7,22 +7,22 @@ namespace BradaVan.Collections;
 /// </summary>
 public class SelectEnumerator<T> : IEnumerator<T> {
     private T? current;
+    private bool started;
     private readonly IEnumerator baseEnumerator;
     private readonly Func<object?, T> selector;
+    private readonly bool ownsBase;
 
     public T Current {
         get {
-            T? local = current;
-            // A null check stands in for "not started", so a selector that returns null or default
-            // makes Current throw even after MoveNext.
-            if (local == null) throw new InvalidOperationException("Cannot access the current value without calling \"MoveNext\" at least once");
-            return local;
+            // Only a missing MoveNext makes Current throw; a selector may return null or default.
+            if (!started) throw new InvalidOperationException("Cannot access the current value without calling \"MoveNext\" at least once");
+            return current!;
         }
     }
 
     object IEnumerator.Current => Current!;
 
-    public SelectEnumerator(IEnumerable enumerable, Func<object?, T> selector) : this(enumerable.GetEnumerator(), selector) { }
+    public SelectEnumerator(IEnumerable enumerable, Func<object?, T> selector) : this(enumerable.GetEnumerator(), selector) { ownsBase = true; }
     public SelectEnumerator(IEnumerator baseEnumerator, Func<object?, T> selector) {
         this.baseEnumerator = baseEnumerator;
         this.selector = selector;
@@ -32,6 +32,7 @@ public class SelectEnumerator<T> : IEnumerator<T> {
         if (baseEnumerator.MoveNext()) {
             // The selector runs once per step, and Current returns the cached result.
             current = selector(baseEnumerator.Current);
+            started = true;
             return true;
         }
 
@@ -42,36 +43,40 @@ public class SelectEnumerator<T> : IEnumerator<T> {
         baseEnumerator.Reset();
         // After the reset, Current throws until MoveNext is called again.
         current = default;
+        started = false;
     }
 
     /// <summary>
-    /// The wrapped enumerator is not disposed here, so its owner stays responsible for it.
+    /// A wrapped enumerator that was handed in is not disposed here, so its owner stays responsible
+    /// for it; one made here from an enumerable is disposed.
     /// </summary>
     public void Dispose() {
+        if (ownsBase)
+            (baseEnumerator as IDisposable)?.Dispose();
         GC.SuppressFinalize(this);
     }
 }
 
 /// <summary>
-/// The typed variant of the class above has the same rule: a null or default projected value makes
-/// Current throw.
+/// The typed variant of the class above has the same rules.
 /// </summary>
 public class SelectEnumerator<I, T> : IEnumerator<T> {
     private T? current;
+    private bool started;
     private readonly IEnumerator<I> baseEnumerator;
     private readonly Func<I, T> selector;
+    private readonly bool ownsBase;
 
     public T Current {
         get {
-            T? local = current;
-            if (local == null) throw new InvalidOperationException("Cannot access the current value without calling \"MoveNext\" at least once");
-            return local;
+            if (!started) throw new InvalidOperationException("Cannot access the current value without calling \"MoveNext\" at least once");
+            return current!;
         }
     }
 
     object IEnumerator.Current => Current!;
 
-    public SelectEnumerator(IEnumerable<I> enumerable, Func<I, T> selector) : this(enumerable.GetEnumerator(), selector) { }
+    public SelectEnumerator(IEnumerable<I> enumerable, Func<I, T> selector) : this(enumerable.GetEnumerator(), selector) { ownsBase = true; }
     public SelectEnumerator(IEnumerator<I> baseEnumerator, Func<I, T> selector) {
         this.baseEnumerator = baseEnumerator;
         this.selector = selector;
@@ -80,6 +85,7 @@ public class SelectEnumerator<I, T> : IEnumerator<T> {
     public bool MoveNext() {
         if (baseEnumerator.MoveNext()) {
             current = selector(baseEnumerator.Current);
+            started = true;
             return true;
         }
 
@@ -89,9 +95,12 @@ public class SelectEnumerator<I, T> : IEnumerator<T> {
     public void Reset() {
         baseEnumerator.Reset();
         current = default;
+        started = false;
     }
 
     public void Dispose() {
+        if (ownsBase)
+            baseEnumerator.Dispose();
         GC.SuppressFinalize(this);
     }
 }

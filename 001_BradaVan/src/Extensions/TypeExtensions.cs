@@ -17,7 +17,8 @@ public static class TypeExtensions {
 
     public static string GetName(this Type type) {
         string name = type.Name;
-        if (!type.IsGenericType) return name;
+        // A type nested in a generic one is generic too, but its own name has no arity suffix.
+        if (!type.IsGenericType || !name.Contains('`')) return name;
         // This assumes a one-digit arity suffix, so "List`1" gives "List"; ten or more type
         // parameters leave a stray backtick.
         return name[..(name.Length - 2)];

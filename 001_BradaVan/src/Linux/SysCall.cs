@@ -7,14 +7,14 @@ namespace BradaVan.Linux;
 internal static class SysCall {
     /// <summary>
     /// Sequential layout copies the fields in declaration order, so this order and these field
-    /// widths must match the native stat buffer.
+    /// widths must match the native stat buffer of x86-64 Linux; Size covers its reserved tail.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
+    [StructLayout(LayoutKind.Sequential, Size = 144)]
     internal struct StatResult {
         public ulong StDev { get; set; }
         public ulong StIno { get; set; }
-        public uint StMode { get; set; }
         public ulong StNlink { get; set; }
+        public uint StMode { get; set; }
         public uint StUid { get; set; }
         public uint StGid { get; set; }
         public ulong StRdev { get; set; }
@@ -22,8 +22,11 @@ internal static class SysCall {
         public long StBlksize { get; set; }
         public long StBlocks { get; set; }
         public long StAtime { get; set; }
+        public long StAtimeNsec { get; set; }
         public long StMtime { get; set; }
+        public long StMtimeNsec { get; set; }
         public long StCtime { get; set; }
+        public long StCtimeNsec { get; set; }
     }
 
     /// <summary>
@@ -51,13 +54,13 @@ internal static class SysCall {
     /// The chmod mode is a bit mask built from the constants above; the call returns -1 on failure
     /// and sets errno.
     /// </summary>
-    [DllImport("libc", EntryPoint = "chmod", SetLastError = true, CharSet = CharSet.Unicode)]
+    [DllImport("libc", EntryPoint = "chmod", SetLastError = true, CharSet = CharSet.Ansi)]
     internal static extern int ChMod(string pathname, int mode);
 
     /// <summary>
     /// Returns 0 on success and fills buf; errno is readable afterwards because SetLastError is
     /// set.
     /// </summary>
-    [DllImport("libc", EntryPoint = "stat", SetLastError = true, CharSet = CharSet.Unicode)]
+    [DllImport("libc", EntryPoint = "stat", SetLastError = true, CharSet = CharSet.Ansi)]
     internal static extern int Stat(string path, out StatResult buf);
 }

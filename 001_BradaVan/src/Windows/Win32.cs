@@ -35,6 +35,9 @@ internal static class Win32 {
     [DllImport("Kernel32.dll", SetLastError = true)]
     internal static extern int ResumeThread(IntPtr hThread);
 
+    [DllImport("Kernel32.dll", SetLastError = true)]
+    internal static extern bool CloseHandle(IntPtr hObject);
+
     [DllImport("Shell32.dll")]
     internal static extern void SHChangeNotify(int wEventId, int uFlags, IntPtr dwItem1, IntPtr dwItem2);
 

@@ -54,6 +54,11 @@ namespace BradaVan.Windows.Audio
         private int setStopTime = -1;
         private int stopTime = -1;
 
+        /// <summary>
+        /// True from a Stop or FadeStop until the play ends.
+        /// </summary>
+        internal bool StopRequested => setStopTime != -1;
+
         public Sound(ResourcePath path, SoundCategory category)
         {
             Path = path;

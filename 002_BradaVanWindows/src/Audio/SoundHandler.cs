@@ -41,8 +41,8 @@ namespace BradaVan.Windows.Audio
         public void FadeStop(Sound sound, int time) => sound.FadeStop(time);
 
         /// <summary>
-        /// ActiveSounds is changed by playback threads when sounds finish, so iterating here can
-        /// race with removals.
+        /// ActiveSounds is changed by playback threads when sounds finish; handlers hand out a copy,
+        /// so iterating here does not race with removals.
         /// </summary>
         public void PauseAll()
         {

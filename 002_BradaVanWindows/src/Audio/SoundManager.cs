@@ -11,7 +11,10 @@ namespace BradaVan.Windows.Audio
     /// </summary>
     public class SoundManager : SoundHandler
     {
-        public override IEnumerable<Sound> ActiveSounds => activeSounds.Values;
+        /// <summary>
+        /// A copy taken under the lock, since playback threads remove sounds as they finish.
+        /// </summary>
+        public override IEnumerable<Sound> ActiveSounds { get { lock (activeSounds) return new List<Sound>(activeSounds.Values); } }
 
         private readonly Dictionary<string, Sound> activeSounds = new();
 
@@ -39,50 +42,75 @@ namespace BradaVan.Windows.Audio
         public void Play(string name, Sound sound, int fadeIn) => Play(name, sound, TimeSpan.Zero, fadeIn);
         public void Play(string name, Sound sound, TimeSpan start, int fadeIn)
         {
-            // Dictionary.Add throws if the name is already active, before any thread is started.
-            activeSounds.Add(name, sound);
+            lock (activeSounds)
+            {
+                // A sound told to stop gives its name up at once; otherwise Dictionary.Add throws if
+                // the name is already active, before any thread is started.
+                if (activeSounds.TryGetValue(name, out Sound active) && active.StopRequested)
+                    activeSounds.Remove(name);
+                activeSounds.Add(name, sound);
+            }
             new Thread(() => sound.DoPlay(this, name, start, fadeIn)) { Name = $"SoundManager-{name}" }.Start();
         }
 
-        public bool IsPlaying(string name) => activeSounds.ContainsKey(name);
+        public bool IsPlaying(string name)
+        {
+            lock (activeSounds)
+                return activeSounds.ContainsKey(name);
+        }
 
         public void Pause(string name)
         {
-            if (activeSounds.ContainsKey(name))
-                activeSounds[name].Pause = true;
-            else
-                Log.Warn($"Unknown sound \"{name}\".");
+            lock (activeSounds)
+            {
+                if (activeSounds.ContainsKey(name))
+                    activeSounds[name].Pause = true;
+                else
+                    Log.Warn($"Unknown sound \"{name}\".");
+            }
         }
         public void Resume(string name)
         {
-            if (activeSounds.ContainsKey(name))
-                activeSounds[name].Pause = false;
-            else
-                Log.Warn($"Unknown sound \"{name}\".");
+            lock (activeSounds)
+            {
+                if (activeSounds.ContainsKey(name))
+                    activeSounds[name].Pause = false;
+                else
+                    Log.Warn($"Unknown sound \"{name}\".");
+            }
         }
         public void Stop(string name)
         {
-            if (activeSounds.ContainsKey(name))
-                activeSounds[name].Stop();
-            else
-                Log.Warn($"Unknown sound \"{name}\".");
+            lock (activeSounds)
+            {
+                if (activeSounds.ContainsKey(name))
+                    activeSounds[name].Stop();
+                else
+                    Log.Warn($"Unknown sound \"{name}\".");
+            }
         }
         public void FadeStop(string name, int time)
         {
-            if (activeSounds.ContainsKey(name))
-                activeSounds[name].FadeStop(time);
-            else
-                Log.Warn($"Unknown sound \"{name}\".");
+            lock (activeSounds)
+            {
+                if (activeSounds.ContainsKey(name))
+                    activeSounds[name].FadeStop(time);
+                else
+                    Log.Warn($"Unknown sound \"{name}\".");
+            }
         }
 
         /// <summary>
-        /// Called from the playback thread; the name is removed even if a new sound has since been
-        /// registered under it.
+        /// Called from the playback thread; the name is removed only while it still belongs to this
+        /// sound, so a new sound registered under it since stays.
         /// </summary>
         protected internal void OnFinished(Sound sound, string name, bool stopped)
         {
-            if (activeSounds.ContainsKey(name))
-                activeSounds.Remove(name);
+            lock (activeSounds)
+            {
+                if (activeSounds.TryGetValue(name, out Sound active) && active == sound)
+                    activeSounds.Remove(name);
+            }
         }
     }
 }

@@ -10,13 +10,17 @@ namespace BradaVan.Windows.Audio
     /// </summary>
     public class SoundPlayer : SoundHandler
     {
-        public override IEnumerable<Sound> ActiveSounds => activeSounds;
+        /// <summary>
+        /// A copy taken under the lock, since playback threads remove sounds as they finish.
+        /// </summary>
+        public override IEnumerable<Sound> ActiveSounds { get { lock (activeSounds) return new List<Sound>(activeSounds); } }
 
         private readonly List<Sound> activeSounds = new();
 
         public override void Play(Sound sound, TimeSpan start, int fadeIn)
         {
-            activeSounds.Add(sound);
+            lock (activeSounds)
+                activeSounds.Add(sound);
             new Thread(() => sound.DoPlay(this, null, start, fadeIn)) { Name = $"SoundPlayer-{Path.GetFileNameWithoutExtension(sound.Path.Path)}" }.Start();
         }
 
@@ -25,8 +29,11 @@ namespace BradaVan.Windows.Audio
         /// </summary>
         protected internal void OnFinished(Sound sound, bool stopped)
         {
-            if (activeSounds.Contains(sound))
-                activeSounds.Remove(sound);
+            lock (activeSounds)
+            {
+                if (activeSounds.Contains(sound))
+                    activeSounds.Remove(sound);
+            }
         }
     }
 }

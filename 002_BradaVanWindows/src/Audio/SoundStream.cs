@@ -104,7 +104,12 @@ namespace BradaVan.Windows.Audio
             byte[] buffer = new byte[4096];
             while (!read)
             {
-                waveStream.Read(buffer, 0, 4096);
+                // A stream of silence alone has no sound to skip to, so it starts over from 0.
+                if (waveStream.Read(buffer, 0, 4096) == 0)
+                {
+                    bytes = 0;
+                    break;
+                }
                 for (int i = 0; i < buffer.Length; i++)
                 {
                     if (buffer[i] == 0)

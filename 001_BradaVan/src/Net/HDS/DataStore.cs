@@ -160,7 +160,7 @@ namespace BradaVan.Net.HDS
         /// </summary>
         /// <param name="scope">The scope of the datastore</param>
         /// <param name="root">Optional root element</param>
-        public async void CreateAsync(string scope, SElement? root = null) => await Client.CreateStoreAsync(Address, scope, root);
+        public async Task CreateAsync(string scope, SElement? root = null) => await Client.CreateStoreAsync(Address, scope, root);
 
         /// <summary>
         /// Create a global scoped datastore if it doesn't already exist with an optional root element
@@ -172,7 +172,7 @@ namespace BradaVan.Net.HDS
         /// Asynchronously create a global scoped datastore if it doesn't already exist with an optional root element
         /// </summary>
         /// <param name="root">Optional root element</param>
-        public async void CreateGlobalAsync(SElement? root = null) => await Client.CreateGlobalStoreAsync(Address, root);
+        public async Task CreateGlobalAsync(SElement? root = null) => await Client.CreateGlobalStoreAsync(Address, root);
 
         /// <summary>
         /// Delete this datastore (the root path) and everything on it recursively
@@ -182,7 +182,7 @@ namespace BradaVan.Net.HDS
         /// <summary>
         /// Asynchronously delete this datastore (the root path) and everything on it recursively
         /// </summary>
-        public async void DeleteAsync() => await RemoveAsync("");
+        public async Task DeleteAsync() => await RemoveAsync("");
 
         /// <summary>
         /// Gets or sets an element value at path     

@@ -228,6 +228,10 @@ namespace BradaVan.Threading.Tasks
             {
                 timer.Stop();
             }
+            // Bytes copied since the last tick are reported too, so the bar reaches its total.
+            if (progress != lastProgress)
+                Progress(progress - lastProgress);
+            lastProgress = progress;
 
             if (extractList.Count > 0)
             {

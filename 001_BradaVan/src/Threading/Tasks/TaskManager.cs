@@ -214,6 +214,9 @@ namespace BradaVan.Threading.Tasks
         {
             lock (tasksLock)
             {
+                // As in Run, a disposed manager starts nothing: its token source is gone.
+                if (disposed)
+                    throw new ObjectDisposedException("TaskManager");
                 // Threads are tracked like tasks, so the manager only becomes idle when both lists
                 // are empty.
                 Thread thread = new(GetThreadStart(action));
@@ -265,12 +268,12 @@ namespace BradaVan.Threading.Tasks
         {
             if (!disposed)
             {
-                // The flag is set before the lock, so new Run calls fail while running work is
-                // being cancelled.
-                disposed = true;
                 Disposing?.Invoke();
                 lock (tasksLock)
                 {
+                    // The flag is set under the lock, so new Run calls fail from here on, and a task
+                    // that ends meanwhile cannot finish the disposal before this does.
+                    disposed = true;
                     if (tasks.Count > 0 || threads.Count > 0)
                     {
                         // Monitors are told before the token is cancelled, so the cancel state is

@@ -22,24 +22,30 @@ namespace BradaVan.Threading.Tasks
         {
             // Progress is sized once in InitProgress, so a task added afterwards would be missing
             // from the total.
-            if (started)
+            lock (sequence)
             {
-                throw new InvalidOperationException("Cannot add a task to an already started sequence.");
+                if (started)
+                {
+                    throw new InvalidOperationException("Cannot add a task to an already started sequence.");
+                }
+                sequence.Add(task);
             }
-            sequence.Add(task);
         }
 
         internal override long InitProgress(ProgressManager manager)
         {
             // Setting this here, not in Execute, locks the sequence as soon as progress is
             // prepared.
-            started = true;
-            long count = 0;
-            foreach(TaskElement task in sequence)
+            lock (sequence)
             {
-                count += task.InitProgress(manager);
+                started = true;
+                long count = 0;
+                foreach(TaskElement task in sequence)
+                {
+                    count += task.InitProgress(manager);
+                }
+                return count;
             }
-            return count;
         }
 
         public override T[] Execute()

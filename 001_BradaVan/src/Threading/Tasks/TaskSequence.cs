@@ -30,10 +30,14 @@ namespace BradaVan.Threading.Tasks
         /// <exception cref="InvalidOperationException">The task had already started.</exception>
         public void AddTask(TaskElement task)
         {
-            if (!started)
-                sequence.Add(task);
-            else
-                throw new InvalidOperationException("Cannot add a task to an already started sequence.");
+            // The check and the add are one step under the lock that InitProgress takes too.
+            lock (sequence)
+            {
+                if (!started)
+                    sequence.Add(task);
+                else
+                    throw new InvalidOperationException("Cannot add a task to an already started sequence.");
+            }
         }
 
         /// <inheritdoc/>
@@ -41,11 +45,14 @@ namespace BradaVan.Threading.Tasks
         {
             // After start, the list is fixed so the total given to the manager matches the tasks
             // that run.
-            started = true;
-            long progress = 0;
-            foreach (var task in sequence)
-                progress += task.InitProgress(manager);
-            return progress;
+            lock (sequence)
+            {
+                started = true;
+                long progress = 0;
+                foreach (var task in sequence)
+                    progress += task.InitProgress(manager);
+                return progress;
+            }
         }
 
         /// <inheritdoc/>

@@ -29,6 +29,7 @@ public static class ProcessExtensions
                 break;
 
             Win32.SuspendThread(pOpenThread);
+            Win32.CloseHandle(pOpenThread);
         }
     }
 
@@ -45,6 +46,7 @@ public static class ProcessExtensions
                 break;
 
             Win32.ResumeThread(pOpenThread);
+            Win32.CloseHandle(pOpenThread);
         }
     }
 }

@@ -25,7 +25,8 @@ namespace BradaVan.IO.Serialization.JSON
                     if (value == DefaultType)
                     {
                         // Setting DefaultType drops the wrapper, so Unwrap returns the bare array
-                        // again.
+                        // again, free to join a new wrapper.
+                        obj?.Remove(JSONMeta.Items);
                         obj = null;
                         return;
                     }

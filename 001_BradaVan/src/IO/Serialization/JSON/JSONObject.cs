@@ -144,7 +144,8 @@ public class JSONObject : SObject, IWrapped<JsonNode>{
 		}
 	}
 	public override IEnumerator<KeyValuePair<string, SElement>> GetEnumerator() {
-		return obj.GetEnumerator().Select(kvp => {
+		// Meta keys are skipped, as in Keys and Values.
+		return obj.Where(kvp => IsValidKey(kvp.Key)).GetEnumerator().Select(kvp => {
 			if(IsValidKey(kvp.Key) && kvp.Value is not null) {
 				return new KeyValuePair<string, SElement>(kvp.Key, JSONSerializer.WrapJSON(kvp.Value));
 			} else {

@@ -102,7 +102,7 @@ namespace BradaVan.IO.Serialization.XML
 
         public override bool Remove(SElement item)
         {
-            if (XMLSerializer.ToXML(item) is XElement itemXml)
+            if (XMLSerializer.ToXML(item) is XElement itemXml && itemXml.Parent == xml)
             {
                 itemXml.Remove();
                 return true;

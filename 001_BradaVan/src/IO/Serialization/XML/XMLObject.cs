@@ -51,7 +51,7 @@ namespace BradaVan.IO.Serialization.XML
                 return keys.AsReadOnly();
             }
         }
-        public override ICollection<SElement> Values => new List<SElement>(xml.Elements().Select(XMLSerializer.WrapXML));
+        public override ICollection<SElement> Values => new List<SElement>(xml.Attributes().Where(a => a.Name.Namespace == XNamespace.None).Concat<XObject>(xml.Elements()).Select(XMLSerializer.WrapXML));
 
         public XMLObject(string type = DefaultType)
         {
@@ -69,8 +69,8 @@ namespace BradaVan.IO.Serialization.XML
             if (name != null)
                 xml.SetAttributeValue(XMLMeta.Name, name);
             // The meta Type attribute is written only when IsDict differs from what the type name
-            // implies.
-            if (obj.IsDict != InferIsDict(Type))
+            // implies, or when a "List" name would read back as an array.
+            if (obj.IsDict != InferIsDict(Type) || XMLSerializer.InferElementIsArray(Type))
                 xml.SetAttributeValue(XMLMeta.ElemType, obj.IsDict ? DefaultType : "Object");
             foreach (var key in obj.Keys)
                 xml.Add(XMLSerializer.CreateXML(obj[key], this, key));
@@ -91,9 +91,14 @@ namespace BradaVan.IO.Serialization.XML
 
         public override bool Remove(string name)
         {
-            if (TryGetValue(name, out var elem) && XMLSerializer.ToXML(elem) is XElement element)
+            if (TryGetValue(name, out var elem))
             {
-                element.Remove();
+                // A key is either a plain attribute or a child element.
+                var node = XMLSerializer.ToXML(elem);
+                if (node is XAttribute attribute)
+                    attribute.Remove();
+                else
+                    ((XElement)node).Remove();
                 return true;
             }
             return false;

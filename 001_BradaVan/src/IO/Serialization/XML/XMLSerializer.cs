@@ -126,16 +126,22 @@ namespace BradaVan.IO.Serialization.XML
                 bool declare = (container as XElement)?.Attribute(metaAttribute.Name) == null;
                 if (declare)
                     container.Add(metaAttribute);
-                using var writer = XmlWriter.Create(stream, settings);
-                container.WriteTo(writer);
-                if (declare)
-                    metaAttribute.Remove();
+                try
+                {
+                    using var writer = XmlWriter.Create(stream, settings);
+                    container.WriteTo(writer);
+                }
+                finally
+                {
+                    if (declare)
+                        metaAttribute.Remove();
+                }
             }
             else
             {
                 // Attributes cannot be written as a document, so their string form is written as
-                // raw text.
-                using var writer = new StreamWriter(stream);
+                // raw text; the caller's stream stays open, as on the element path.
+                using var writer = new StreamWriter(stream, leaveOpen: true);
                 writer.Write(element.ToString());
             }
         }
