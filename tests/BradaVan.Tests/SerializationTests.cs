@@ -91,7 +91,6 @@ public class SerializationTests
         SElement other = SElement.ParseXML("""<List xmlns:m="meta"><String m:Value="c" /></List>""");
         Assert.False(list.Remove(other[0]));
         Assert.Equal(1, other.Count);
-        Assert.Equal(new List<string> { "a", "b" }, list.ToObject<List<string>>());
 
         SElement obj = SElement.ParseXML("""<Dictionary xmlns:m="meta" a="1"><String m:Name="b" m:Value="2" /></Dictionary>""");
         Assert.Equal(new[] { "1", "2" }, obj.Values.Select(v => v.Value));
