@@ -68,10 +68,9 @@ namespace BradaVan.IO.Serialization.XML
             xml = new XElement(obj.Type ?? DefaultType);
             if (name != null)
                 xml.SetAttributeValue(XMLMeta.Name, name);
-            // The meta Type attribute is written only when IsDict differs from what the type name
-            // implies, or when a "List" name would read back as an array.
-            if (obj.IsDict != InferIsDict(Type) || XMLSerializer.InferElementIsArray(Type))
-                xml.SetAttributeValue(XMLMeta.ElemType, obj.IsDict ? DefaultType : "Object");
+            // The IsDict setter writes the meta Type attribute only when IsDict differs from what
+            // the type name implies, or when a "List" name would read back as an array.
+            IsDict = obj.IsDict;
             foreach (var key in obj.Keys)
                 xml.Add(XMLSerializer.CreateXML(obj[key], this, key));
         }
